@@ -165,7 +165,7 @@ namespace CcWanPipesClientLib
                 if (refusal != null)
                     m_errorHandler.HandleError(command + ": " + path + " " + refusal);
                 return refusal == null;
-            }).ToArray(), command, pathnames, args);
+            }).ToArray(), command, new object[] { pathnames }.Concat(args).ToArray());
         }
 
         private Element Find(string path)

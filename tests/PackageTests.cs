@@ -53,6 +53,7 @@ namespace Tests
                 finally
                 {
                     settings.DeleteValue("UseTaskAssociation");
+                    settings.DeleteValue("TaskProviderLocation");
                     File.Delete(provider);
                 }
             }
