@@ -85,6 +85,7 @@ namespace Vsip.CcVsiWanService
 			this.m_lvElements.Size = new System.Drawing.Size(338, 114);
 			this.m_lvElements.TabIndex = 0;
 			this.m_lvElements.View = System.Windows.Forms.View.Details;
+			this.m_lvElements.ItemChecked += new System.Windows.Forms.ItemCheckedEventHandler(this.Elements_ItemCheck);
 
 			//
 			// m_ColHeaderName
@@ -163,6 +164,7 @@ namespace Vsip.CcVsiWanService
 			this.Name = "UndoCheckoutDlg";
 			this.ShowInTaskbar = false;
 			this.Text = "Undo Checkout";
+			this.Load += new System.EventHandler(this.UndoCheckoutDlg_Load);
 			this.ResumeLayout(false);
 		}
 		#endregion
@@ -188,6 +190,18 @@ namespace Vsip.CcVsiWanService
 					numChecked++;
 				}
 			}
+
+			// Undo the checkout of the selected elements
+			CcElemInfo[] checkedElements = new CcElemInfo[numChecked];
+			int index = 0;
+			foreach (ListViewItem item in m_lvElements.Items)
+			{
+				if (item.Checked)
+				{
+					m_elements.GetAt((int)item.Tag, ref checkedElements[index++]);
+				}
+			}
+			success = m_WanServer.UndoCheckout(checkedElements, keep, ref errMsg);
 						
 			if (!success)
 			{
@@ -202,6 +216,11 @@ namespace Vsip.CcVsiWanService
 			{
 				MessageBox.Show("Uncheckout succeeded", "ClearCase WAN Service");
 			}
+		}
+
+		private void UndoCheckoutDlg_Load(object sender, System.EventArgs e)
+		{
+			DlgUtils.InitializeList(m_lvElements, m_elements);
 		}
 
 		/// <summary>
