@@ -2,6 +2,7 @@
 // CcVsiWanServices loaded into that shell the way Visual Studio loads a package.
 using System;
 using System.Runtime.InteropServices;
+using Microsoft.Win32;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using CcVsiInterfaces.Interop;
@@ -39,6 +40,15 @@ namespace Example
             if (Shell.QueryService(ref guidService, ref riid, out punk) != 0)
                 return null;
             return Marshal.GetObjectForIUnknown(punk);
+        }
+
+        /// <summary>
+        /// The last development or integration view that CreateView or JoinProject recorded in the registry.
+        /// </summary>
+        public static string LastView(string kind)
+        {
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Ralvotia\ClearCase\CurrentVersion\clearviewtool"))
+                return (string)key.GetValue("Last " + kind + " View");
         }
 
         public void Unload()

@@ -6,7 +6,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using Microsoft.Win32;
 using CcVsiInterfaces.Interop;
 using CcVsiSearchDefs.Interop;
 using CcVsiWanServer.Interop;
@@ -72,10 +71,10 @@ namespace Example
         static void Views(Host host)
         {
             host.Service.CreateView();
-            Console.WriteLine("Created view " + LastView("Development"));
+            Console.WriteLine("Created view " + Host.LastView("Development"));
             host.Service.JoinProject();
-            string view = LastView("Development");
-            Console.WriteLine("Joined project: development view " + view + ", integration view " + LastView("Integration"));
+            string view = Host.LastView("Development");
+            Console.WriteLine("Joined project: development view " + view + ", integration view " + Host.LastView("Integration"));
 
             CcList localViews;
             host.Service.GetLocalViews(out localViews);
@@ -101,12 +100,6 @@ namespace Example
             PrintConnection(host, view);
             host.Service.Connect(view);
             PrintConnection(host, view);
-        }
-
-        static string LastView(string kind)
-        {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Ralvotia\ClearCase\CurrentVersion\clearviewtool"))
-                return (string)key.GetValue("Last " + kind + " View");
         }
 
         static void PrintConnection(Host host, string view)

@@ -1,26 +1,20 @@
 using System;
 using System.IO;
 using System.Linq;
-using Microsoft.Win32;
 using CcVsiInterfaces.Interop;
+using Example;
 using Xunit;
 
 namespace Tests
 {
     public class ViewTests
     {
-        static string LastView(string kind)
-        {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Ralvotia\ClearCase\CurrentVersion\clearviewtool"))
-                return (string)key.GetValue("Last " + kind + " View");
-        }
-
         /// <summary>Loaded with a joined project; view is its development view.</summary>
         static Loaded WithProject(out string view)
         {
             Loaded loaded = new Loaded();
             loaded.Service.JoinProject();
-            view = LastView("Development");
+            view = Host.LastView("Development");
             return loaded;
         }
 
@@ -30,12 +24,12 @@ namespace Tests
             using (Loaded loaded = new Loaded())
             {
                 loaded.Service.JoinProject();
-                Assert.True(Directory.Exists(LastView("Development")));
-                Assert.True(Directory.Exists(LastView("Integration")));
+                Assert.True(Directory.Exists(Host.LastView("Development")));
+                Assert.True(Directory.Exists(Host.LastView("Integration")));
 
                 loaded.Service.CreateView();
-                Assert.True(Directory.Exists(LastView("Development")));
-                Assert.Equal(string.Empty, LastView("Integration"));
+                Assert.True(Directory.Exists(Host.LastView("Development")));
+                Assert.Equal(string.Empty, Host.LastView("Integration"));
             }
         }
 
@@ -53,7 +47,7 @@ namespace Tests
                     info.CopyTo(out viewInfo);
                     return viewInfo.bstrViewRoot;
                 }).ToArray();
-                Assert.Equal(new[] { view, LastView("Integration") }, roots);
+                Assert.Equal(new[] { view, Host.LastView("Integration") }, roots);
 
                 int status;
                 loaded.Service.RemoveView(view, out status);
@@ -116,7 +110,7 @@ namespace Tests
                 Assert.Equal(new object[] { "fix", "activity:fix@/vobs/pvob", 1 }, new object[] { headline, selector, status });
 
                 Array headlines, selectors;
-                loaded.Service.GetStreamActivities(LastView("Integration"), out headlines, out selectors, out status);
+                loaded.Service.GetStreamActivities(Host.LastView("Integration"), out headlines, out selectors, out status);
                 Assert.Equal(new[] { "fix" }, headlines);
                 Assert.Equal(new[] { "activity:fix@/vobs/pvob" }, selectors);
 
