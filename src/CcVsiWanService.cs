@@ -107,6 +107,9 @@ namespace Vsip.CcVsiWanService
                 m_WanServicesObj.HandleError(exception.Message);
                 m_WanPipesClient = null;
             }
+            if (subkey != null)
+                subkey.Close();
+            currentUserKey.Close();
         }
 
         /// <summary>
@@ -639,13 +642,14 @@ namespace Vsip.CcVsiWanService
                         regKey.SetValue("Last Development View", result[0]);
                     if (result.Length > 1)
                         regKey.SetValue("Last Integration View", result[1]);
-                    regKey.Close();
                 }
                 catch (SystemException e)
                 {
                     DisplayException(e, "ICcUcmOps.JoinProject");
                 }
             }
+            if (regKey != null)
+                regKey.Close();
         }
 
         /// <summary>
@@ -723,13 +727,14 @@ namespace Vsip.CcVsiWanService
                 {
                     if (result.Length > 0)
                         regKey.SetValue("Last Development View", result[0]);
-                    regKey.Close();
                 }
                 catch (SystemException e)
                 {
                     DisplayException(e, "ICcBaseOps.CreateView");
                 }
             }
+            if (regKey != null)
+                regKey.Close();
         }
 
         /// <summary>

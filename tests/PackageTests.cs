@@ -41,21 +41,28 @@ namespace Tests
             string provider = Path.GetTempFileName();
             if (!providerExists)
                 File.Delete(provider);
-            using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\VisualStudio\8.0\ClearCase"))
+            // Mono's registry drops what every handle of a key sees once one of them is closed, so
+            // each step opens the settings afresh.
+            const string Settings = @"Software\Microsoft\VisualStudio\8.0\ClearCase";
+            using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(Settings))
             {
                 settings.SetValue("UseTaskAssociation", 1);
                 settings.SetValue("TaskProviderLocation", provider + "|64");
-                try
-                {
-                    using (new Loaded())
-                        Assert.Equal(expected, settings.GetValue("UseTaskAssociation"));
-                }
-                finally
+            }
+            try
+            {
+                using (new Loaded())
+                using (RegistryKey settings = Registry.CurrentUser.OpenSubKey(Settings))
+                    Assert.Equal(expected, settings.GetValue("UseTaskAssociation"));
+            }
+            finally
+            {
+                using (RegistryKey settings = Registry.CurrentUser.OpenSubKey(Settings, true))
                 {
                     settings.DeleteValue("UseTaskAssociation");
                     settings.DeleteValue("TaskProviderLocation");
-                    File.Delete(provider);
                 }
+                File.Delete(provider);
             }
         }
 
