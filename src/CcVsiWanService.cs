@@ -263,11 +263,10 @@ namespace Vsip.CcVsiWanService
             parent = parentWindow.ToString();
             dOwner= dialogOwnerHwnd.ToString();
 
-            // This compares the handles as decimal strings using the culture-sensitive
-            // string.Compare, not numerically. For example, "9" compares greater than "10". The
-            // original foreground window is re-enabled only when it has a different, non-zero
-            // parent and that comparison returns 1.
-            if (parentWindow != IntPtr.Zero && parentWindow != origForegrndWindow && string.Compare(parent,dOwner) == 1) {
+            // This compares the handles as decimal strings. The original foreground window is
+            // re-enabled only when it has a non-zero parent that is neither itself nor the dialog
+            // owner.
+            if (parentWindow != IntPtr.Zero && parentWindow != origForegrndWindow && string.Compare(parent,dOwner) != 0) {
                 m_WanServicesObj.EnableWindow((int)origForegrndWindow);
             }
 

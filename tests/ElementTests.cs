@@ -23,7 +23,7 @@ namespace Tests
         [Theory]
         [InlineData(200, true)]
         [InlineData(100, false)]
-        public void CheckoutReenablesTheForegroundWindowWhenItsParentComparesAboveTheDialogOwner(int parent, bool reenabled)
+        public void CheckoutReenablesTheForegroundWindowWhenItsParentIsNotTheDialogOwner(int parent, bool reenabled)
         {
             string a, b;
             using (Loaded loaded = WithElements(out a, out b))
