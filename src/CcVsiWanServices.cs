@@ -32,6 +32,7 @@ namespace Vsip.CcVsiWanService
 		private CcVsiWanService m_WanService = null;
 
 		private bool m_inProgress = false;
+		private System.Threading.Thread m_progressThread = null;
 
 		#region Task Progress Bar P/Invoke Code
         [DllImport("user32.dll")]
@@ -132,9 +133,9 @@ namespace Vsip.CcVsiWanService
 
             uint icon = 0;
 			uint cookie = 0;
-			// This loop runs on its own thread and only reads m_inProgress, so it stops on the
-			// first poll after the flag is cleared.
-			while (m_inProgress)
+			// This loop runs on its own thread and only reads m_inProgress and m_progressThread, so
+			// it stops on the first poll after the flag is cleared or a newer thread replaces it.
+			while (m_inProgress && m_progressThread == System.Threading.Thread.CurrentThread)
 			{
 				// Cycles the progress value through 1..7 out of 7 (2, 3, ... 7, 1, 2 ...) so the
 				// bar keeps moving, refreshed every 500 ms, until ShowProgress(false) clears
@@ -148,15 +149,15 @@ namespace Vsip.CcVsiWanService
 
 		public void ShowProgress(bool set, string message)
         {
-            // Clearing the flag is the only way to stop a running progress thread; each call with
-            // true starts another thread.
+            // Clearing the flag stops a running progress thread; each call with true starts another
+            // thread, which takes the place of the one before.
             m_inProgress = set;
             if (set)
             {
                 // The thread keeps the status-bar animation off the caller's thread, which carries
                 // on with the real work.
-                System.Threading.Thread progressThread = new System.Threading.Thread(ProgressBar);
-                progressThread.Start(message);
+                m_progressThread = new System.Threading.Thread(ProgressBar);
+                m_progressThread.Start(message);
             }
         }
 
@@ -181,7 +182,9 @@ namespace Vsip.CcVsiWanService
                 // The core package is queried by its IClearCase service GUID, asking for the
                 // ICcCache interface.
                 oleServiceProv.QueryService(ref GuidList.guidIClearCase, ref GuidList.guidICcCache, out objPtr);
-                return Marshal.GetObjectForIUnknown(objPtr) as ICcCache;
+                ICcCache cache = Marshal.GetObjectForIUnknown(objPtr) as ICcCache;
+                Marshal.Release(objPtr);
+                return cache;
             }
             catch (Exception e)
             {
@@ -197,7 +200,9 @@ namespace Vsip.CcVsiWanService
 				IntPtr objPtr;
                 IOleServiceProvider oleServiceProv = GetService(typeof(IOleServiceProvider)) as IOleServiceProvider;
                 oleServiceProv.QueryService(ref GuidList.guidIClearCase, ref GuidList.guidIClearCase, out objPtr);           
-                return Marshal.GetObjectForIUnknown(objPtr) as IClearCase;
+                IClearCase clearCase = Marshal.GetObjectForIUnknown(objPtr) as IClearCase;
+                Marshal.Release(objPtr);
+                return clearCase;
             }
             catch (Exception e)
             {
