@@ -16,6 +16,8 @@ namespace Microsoft.VisualStudio.Shell
         private static readonly Guid IID_IUnknown = new Guid("00000000-0000-0000-C000-000000000046");
         private const int E_NOINTERFACE = unchecked((int)0x80004002);
 
+        private static readonly object s_wrapperLock = new object();
+
         private IOleServiceProvider m_site;
         private readonly Dictionary<Type, object> m_services = new Dictionary<Type, object>();
 
@@ -61,15 +63,20 @@ namespace Microsoft.VisualStudio.Shell
             Guid guidService = serviceType.GUID;
             Guid riid = IID_IUnknown;
             IntPtr punk;
-            if (m_site.QueryService(ref guidService, ref riid, out punk) != 0 || punk == IntPtr.Zero)
-                return null;
-            try
+            // Mono swaps a wrapper's handle unguarded when its count passes zero, so the progress
+            // thread and the caller's thread take turns here.
+            lock (s_wrapperLock)
             {
-                return Marshal.GetObjectForIUnknown(punk);
-            }
-            finally
-            {
-                Marshal.Release(punk);
+                if (m_site.QueryService(ref guidService, ref riid, out punk) != 0 || punk == IntPtr.Zero)
+                    return null;
+                try
+                {
+                    return Marshal.GetObjectForIUnknown(punk);
+                }
+                finally
+                {
+                    Marshal.Release(punk);
+                }
             }
         }
 
