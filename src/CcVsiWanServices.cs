@@ -25,7 +25,7 @@ namespace Vsip.CcVsiWanService
     [ProvideLoadKey("standard", "5.1", "rational clearcase wan support", "IBM", 1)]
 	[DefaultRegistryRoot("Software\\Microsoft\\VisualStudio\\8.0")]
     [ProvideService(typeof(CcVsiWanService), ServiceName = "ClearCase VSI WAN Service")]
-    [Guid("76725717-18e0-4301-b7cc-51ee37b975f5")]
+    [Guid(GuidList.guidCcVsiWanServicePkgString)]
 	[InstalledProductRegistration(false, "#100", "#102", "1.0", IconResourceID = 400)]
 	public sealed class CcVsiWanServices : Package, IPipesErrorHandler
 	{
