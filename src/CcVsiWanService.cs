@@ -69,13 +69,13 @@ namespace Vsip.CcVsiWanService
                         int delimeterIndex = taskLocation.LastIndexOf('|');
                         if (delimeterIndex > -1)
                         {
-                            string secondString = taskLocation.Substring(0, delimeterIndex);
+                            string location = taskLocation.Substring(0, delimeterIndex);
                             string bitness = taskLocation.Substring(delimeterIndex + 1);
                             if (bitness.Contains("64"))
                             {
                                 taskLocation64 = true;
                             }
-                            taskLocation = secondString;
+                            taskLocation = location;
                         }
                     }
                 }

@@ -131,7 +131,7 @@ namespace Vsip.CcVsiWanService
             if (statusBar == null)
                 return;
 
-            uint icon = 0;
+            uint step = 0;
 			uint cookie = 0;
 			// This loop runs on its own thread and only reads m_inProgress and m_progressThread, so
 			// it stops on the first poll after the flag is cleared or a newer thread replaces it.
@@ -140,7 +140,7 @@ namespace Vsip.CcVsiWanService
 				// Cycles the progress value through 1..7 out of 7 (2, 3, ... 7, 1, 2 ...) so the
 				// bar keeps moving, refreshed every 500 ms, until ShowProgress(false) clears
 				// m_inProgress.
-				statusBar.Progress(ref cookie, 1, (String)message, ++icon % 7 + 1, 7);
+				statusBar.Progress(ref cookie, 1, (String)message, ++step % 7 + 1, 7);
 				System.Threading.Thread.Sleep(500);
 			}
 			// Passing 0 for fInProgress with the same cookie removes the bar this loop created.
