@@ -54,7 +54,7 @@ namespace Vsip.CcVsiWanService
             {
                 // The value is stored as a DWORD and read back as int; a missing value counts as 0
                 // (off). Only exactly 1 turns the feature on.
-                useTaskAssociationValue = (uint)(int)subkey.GetValue("UseTaskAssociation", (int)0);
+                useTaskAssociationValue = (uint)(int)subkey.GetValue("UseTaskAssociation", 0);
                 if (useTaskAssociationValue == 1)
                 {
                     taskLocation = (string)subkey.GetValue("TaskProviderLocation", "");
@@ -92,7 +92,7 @@ namespace Vsip.CcVsiWanService
                 // to 0 so the next startup does not retry.
                 if (!useTaskAssociation && (taskLocation.Length != 0))
                 {
-                    subkey.SetValue("UseTaskAssociation", (int)0);
+                    subkey.SetValue("UseTaskAssociation", 0);
                 }
                 // These handlers drive the wait cursor and progress UI for every request and
                 // response that goes through the client.

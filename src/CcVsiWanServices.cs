@@ -170,7 +170,7 @@ namespace Vsip.CcVsiWanService
         public bool EnableWindow(int dialogOwnerHwnd)
         {
             // Always enables the window; there is no disable path through this overload.
-            return EnableWindow((int)dialogOwnerHwnd, true);
+            return EnableWindow(dialogOwnerHwnd, true);
         }
 
         public ICcCache GetICcCache()
